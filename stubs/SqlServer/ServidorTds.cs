@@ -139,7 +139,7 @@ namespace Alpha.EnviarPdf
             tamañoPaquete = BitConverter.ToInt32(carga, 8);
             int inicio = BitConverter.ToUInt16(carga, 68);
             int largo = BitConverter.ToUInt16(carga, 70);
-            var cadena = new NpgsqlConnectionStringBuilder { Host = "/var/run/postgresql", Username = "root" };
+            var cadena = new NpgsqlConnectionStringBuilder { Host = "/var/run/postgresql", Username = "root", Pooling = false };
             cadena.Database = Encoding.Unicode.GetString(carga, inicio, largo * 2).ToLowerInvariant();
             postgres = new NpgsqlConnection(cadena.ConnectionString);
             postgres.Open();
