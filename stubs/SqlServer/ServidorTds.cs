@@ -68,6 +68,7 @@ namespace Alpha.EnviarPdf
                     {
                         try
                         {
+                            // SQLBatch and RPC both start with ALL_HEADERS, whose first 4 bytes give its length.
                             var datos = new BinaryReader(new MemoryStream(carga));
                             datos.BaseStream.Position = datos.ReadInt32();
                             if (tipo == 0x01)
@@ -160,6 +161,7 @@ namespace Alpha.EnviarPdf
         /// </summary>
         private void EjecutarRpc(BinaryReader datos, BinaryWriter salida)
         {
+            // Procedure id (sp_executesql) and option flags.
             datos.ReadBytes(6);
             string sql = null;
             var parametros = new List<NpgsqlParameter>();
@@ -189,6 +191,7 @@ namespace Alpha.EnviarPdf
                 int largo = datos.ReadByte();
                 return largo == 0 ? null : largo == 4 ? datos.ReadInt32() : (object)datos.ReadInt64();
             }
+            // NVARCHAR up to 4000 characters; a longer one (maxlen FFFF, sent as PLP) is not taken.
             if (tipo == 0xE7 && datos.ReadUInt16() != 0xFFFF)
             {
                 datos.ReadBytes(5);
