@@ -36,8 +36,8 @@ namespace Alpha.EnviarPdf
             AccesoDatosEnviarPdf.ModificarGrupo(id, "Prueba renombrado");
             Assert.Equal("Prueba renombrado", AccesoDatosEnviarPdf.ObtenerGrupos().Single(g => g.Id == id).Nombre);
             AccesoDatosEnviarPdf.BorrarGrupo(id);
-            Assert.Contains("too long", Assert.Throws<SqlException>(() => AccesoDatosEnviarPdf.AgregarGrupo(new string('x', 51))).Message);
             Assert.DoesNotContain(AccesoDatosEnviarPdf.ObtenerGrupos(), g => g.Id == id);
+            Assert.Contains("too long", Assert.Throws<SqlException>(() => AccesoDatosEnviarPdf.AgregarGrupo(new string('x', 51))).Message);
         }
 
         [Fact]
