@@ -28,6 +28,7 @@ namespace Alpha.EnviarPdf
             using (var servidor = Configuration.Configure().WithAddress(IPAddress.Loopback).WithPort(2525).Build())
             {
                 EnviadorPdf.Enviar("26001IC04000123K", pdf, "30712345678", 1, "Adjuntamos el despacho.");
+                File.Open(pdf, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
                 var mensaje = MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(Assert.Single(servidor.ReceivedEmail).Data)));
                 Assert.Equal("despachos@agencia.example", mensaje.From.Mailboxes.Single().Address);
                 Assert.Equal(new[] { "aduana@importadora.example", "compras@importadora.example" }, mensaje.To.Mailboxes.Select(m => m.Address).OrderBy(a => a));
@@ -47,6 +48,7 @@ namespace Alpha.EnviarPdf
             {
                 Assert.Throws<FileNotFoundException>(() => EnviadorPdf.Enviar("26001IC04000123K", pdf + ".falta", "30712345678", 1));
                 Assert.Throws<InvalidOperationException>(() => EnviadorPdf.Enviar("26001EC01000456M", pdf, "20234567890", 2));
+                File.Open(pdf, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
                 Assert.Equal(0, servidor.ReceivedEmailCount);
             }
         }
