@@ -27,13 +27,16 @@ namespace Alpha.EnviarPdf
                 comando.Parameters.AddWithValue("@Despacho", despacho);
                 using (var lector = comando.ExecuteReader())
                 {
-                    // The result of Read is not checked, so when no row matches the despacho the
-                    // column reads below throw instead of returning empty values.
-                    lector.Read();
-                    // A NULL column comes back as DBNull, whose ToString gives an empty string
-                    // rather than null.
-                    cuit = lector["CUIT_IMPO_EXPO"].ToString();
-                    tipoOperacion = lector["TIPO_IMPO_EXPO"].ToString();
+                    // When no row matches the despacho both values come back empty.
+                    cuit = string.Empty;
+                    tipoOperacion = string.Empty;
+                    if (lector.Read())
+                    {
+                        // A NULL column comes back as DBNull, whose ToString gives an empty string
+                        // rather than null.
+                        cuit = lector["CUIT_IMPO_EXPO"].ToString();
+                        tipoOperacion = lector["TIPO_IMPO_EXPO"].ToString();
+                    }
                 }
 
             }

@@ -14,11 +14,12 @@ namespace Alpha.EnviarPdf
     public class AccesoDatosTests
     {
         [Fact]
-        public void ObtenerDatosDespacho_DaCuitYTipo_YFallaSiNoExiste()
+        public void ObtenerDatosDespacho_DaCuitYTipo_YVaciosSiNoExiste()
         {
             AccesoDatosEnviarPdf.ObtenerDatosDespacho("26001EC01000456M", out string cuit, out string tipo);
             Assert.Equal(("20234567890", "E"), (cuit, tipo));
-            Assert.ThrowsAny<InvalidOperationException>(() => AccesoDatosEnviarPdf.ObtenerDatosDespacho("NO-EXISTE", out cuit, out tipo));
+            AccesoDatosEnviarPdf.ObtenerDatosDespacho("NO-EXISTE", out cuit, out tipo);
+            Assert.Equal(("", ""), (cuit, tipo));
         }
 
         [Fact]
