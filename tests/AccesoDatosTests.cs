@@ -9,7 +9,7 @@ using Xunit;
 namespace Alpha.EnviarPdf
 {
     /// <summary>
-    /// J1 to J6 through the SQL Server stand-in, on the rows that schema.sql seeds.
+    /// The data access through the SQL Server stand-in, on the rows that schema.sql seeds.
     /// </summary>
     public class AccesoDatosTests
     {

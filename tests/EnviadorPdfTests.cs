@@ -10,7 +10,7 @@ using Xunit;
 namespace Alpha.EnviarPdf
 {
     /// <summary>
-    /// J8: the PDF mailed to the SMTP server that the seeded Parametros row names (127.0.0.1:2525).
+    /// The PDF mailed to the SMTP server that the seeded Parametros row names (127.0.0.1:2525).
     /// </summary>
     public class EnviadorPdfTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Alpha.EnviarPdf
 {
     /// <summary>
-    /// J7: PdfHelper reads Config.ini from the working directory, since ProgramFiles is "" here.
+    /// PdfHelper reads Config.ini from the working directory, since ProgramFiles is "" here.
     /// </summary>
     public class PdfHelperTests
     {
