@@ -292,7 +292,7 @@ namespace Alpha.EnviarPdf
                         configuracion.Usuario = lector["SmtpUsuario"].ToString();
                         configuracion.Contraseña = lector["SmtpPasword"].ToString();
                         // Any nonzero value enables SSL, for example 1 or -1.
-                        configuracion.Ssl = Convert.ToInt32(lector["SmtpEnableSsl"]) == 0 ? false : true;
+                        configuracion.Ssl = Convert.ToInt32(lector["SmtpEnableSsl"]) != 0;
                         configuracion.Puerto = Convert.ToInt32(lector["SmtpPuerto"]);
                     }
                 }
