@@ -23,7 +23,7 @@ namespace Alpha.EnviarPdf
                 smtpClient.Port = configuracion.Puerto;
                 using (MailMessage mail = new MailMessage())
                 {
-                    // Attachment opens the file right away, so a missing pdfPath throws here, before
+                    // Attachment opens the file right away, so a missing pathPdf throws here, before
                     // anything is sent.
                     mail.Attachments.Add(new Attachment(pathPdf));
                     mail.From = new MailAddress(configuracion.Remitente);
