@@ -1,4 +1,3 @@
-using System;
 using System.Data.SqlClient;
 using System.Linq;
 using Alpha.DamNet;
